@@ -8,6 +8,7 @@ using System.IO;
 using TaskbarDock.Constants;
 using RenvaVex.Common.Skinning;
 using TaskbarDock;
+using API = TaskbarDock.API;
 
 namespace TaskbarDockUI.Controls
 {
