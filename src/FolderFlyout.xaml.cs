@@ -1470,7 +1470,7 @@ namespace TaskbarDockUI.Controls
             Unified_EndDrag();
 
 
-            if (result != DragDropEffects.None && (DropFinishedOverType == DropTargetType.None || DropFinishedOverType == DropTargetType.Bin))
+            if (result != DragDropEffects.None && (DropFinishedOverType == DropTargetType.Taskbar || DropFinishedOverType == DropTargetType.Bin))
             {
                 if (RenvaVex.Common.Win32.GlobalFindAtom("TaskbarDock::DragDropSuccess") != 0)
                 {
