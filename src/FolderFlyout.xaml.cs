@@ -2361,6 +2361,7 @@ namespace TaskbarDockUI.Controls
             System.Drawing.Rectangle NewBounds = Bounds;
             PopupCenterPoint.X -= Bounds.Left;
             PopupCenterPoint.Y -= Bounds.Top;
+            myview.CenterPoint = PopupCenterPoint.X;
             Point NewPos = new Point(NewBounds.X - Bounds.X, NewBounds.Y - Bounds.Y);
 
             if (Canvas.GetLeft(myview) != NewPos.X)
