@@ -4,12 +4,12 @@ using System.Windows.Forms;
 namespace TaskbarDockUI.Controls
 {
     /// <summary>
-    /// A menu item that raises RightClick, instead of Click, when it is chosen with the right
-    /// mouse button.
+    /// A menu item that raises RightClick, instead of Click, when the right mouse button is
+    /// released on it.
     /// </summary>
     public class ToolStripMenuItem_RClickable : ToolStripMenuItem
     {
-        MouseButtons LastMouseUpButton = MouseButtons.None;
+        MouseButtons PressedButton = MouseButtons.None;
 
         public event EventHandler RightClick;
 
@@ -18,18 +18,24 @@ namespace TaskbarDockUI.Controls
         {
         }
 
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            PressedButton = e.Button;
+            base.OnMouseDown(e);
+        }
+
         protected override void OnMouseUp(MouseEventArgs e)
         {
-            LastMouseUpButton = e.Button;
             base.OnMouseUp(e);
+            if (e.Button == MouseButtons.Right && RightClick != null) RightClick(this, EventArgs.Empty);
         }
 
         protected override void OnClick(EventArgs e)
         {
-            bool IsRightClick = LastMouseUpButton == MouseButtons.Right;
-            LastMouseUpButton = MouseButtons.None;
-            if (!IsRightClick) base.OnClick(e);
-            else if (RightClick != null) RightClick(this, e);
+            // A press of the right button raises RightClick on its release, never Click.
+            bool IsRightPress = PressedButton == MouseButtons.Right;
+            PressedButton = MouseButtons.None;
+            if (!IsRightPress) base.OnClick(e);
         }
     }
 }

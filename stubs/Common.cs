@@ -43,7 +43,12 @@ namespace RenvaVex.Common
         public static extern bool PostMessage(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam);
 
         [DllImport("user32.dll")]
-        public static extern IntPtr SendMessage(IntPtr hWnd, int Msg, int wParam, IntPtr lParam);
+        static extern IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam);
+
+        public static IntPtr SendMessage(IntPtr hWnd, int Msg, int wParam, IntPtr lParam)
+        {
+            return SendMessage(hWnd, Msg, (IntPtr)wParam, lParam);
+        }
 
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         public static extern int RegisterWindowMessage(string Name);
