@@ -49,7 +49,7 @@ namespace TaskbarDock
 
             public string GetLink()
             {
-                return PinnedLinkPath;
+                return "";
             }
 
             public List<IntPtr> RetrieveAssociatedWindowHandles(string LinkPath)
