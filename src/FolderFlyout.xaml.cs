@@ -1879,7 +1879,7 @@ namespace TaskbarDockUI.Controls
                                 RenvaVex.Common.Win32.SetForegroundWindow(Wrappers.GetWindowHandle(this));
                                 Utils.QuickTimer(500, new Action(() =>
                                 {
-                                    ((IconViewItem)IconOver).Execute(false, DragObjectFile);
+                                    ((IconViewItem)IconOver).Execute(false, "\"" + DragObjectFile + "\"");
                                     Utils.QuickTimer(2000, new Action(() =>
                                     {
                                         RenvaVex.Common.Win32.SystemParametersInfo(0x00002001, /* SPI_SETFOREGROUNDLOCKTIMEOUT */0, (IntPtr)uTimeout, 0);
