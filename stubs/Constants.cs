@@ -1,5 +1,6 @@
 // Stand-in for the host program's constants (namespace TaskbarDock.Constants): its registry key
-// and the folders it keeps links in, all under the user's application data folder.
+// and the folders it keeps links in, all under its own folder in the user's application data,
+// so that nothing is written into Windows' own pinned-links folder.
 using System;
 using System.IO;
 
@@ -25,7 +26,7 @@ namespace TaskbarDock.Constants
         public static class PinnedLinksFolders
         {
             public static readonly string BinnedApps = Path.Combine(BinnyAppData, "BinnedApps");
-            public static readonly string WindowsPinnedLinksFolder = Path.Combine(AppData, @"Microsoft\Internet Explorer\Quick Launch\User Pinned");
+            public static readonly string WindowsPinnedLinksFolder = Path.Combine(BinnyAppData, "User Pinned");
             public static readonly string TaskbarPinnedApps = Path.Combine(WindowsPinnedLinksFolder, "TaskBar");
         }
     }

@@ -1,7 +1,8 @@
 // Stand-in for the host taskbar program (namespace TaskbarDock): its taskbar and shell
 // integration, settings, labels and window messages. The host is not rebuilt here: these
 // members do nothing or give neutral values, except the plain data a host fills in
-// (TaskbarList.Items, a TaskbarItem's title and links, Settings).
+// (TaskbarList.Items, a TaskbarItem's title and links, Settings) and pinning, which keeps
+// TaskbarList.Items and the pinned folder the way the taskbar does.
 using System;
 using System.Collections.Generic;
 
@@ -100,13 +101,31 @@ namespace TaskbarDock
             {
             }
 
+            // Pins as Windows does: a copy of the link in the pinned folder and a laid-out button
+            // right of the last one.
             public static bool PinToTaskbar(string LinkPath)
             {
-                return false;
+                if (!System.IO.File.Exists(LinkPath)) return false;
+
+                string PinnedFolder = Constants.Directories.PinnedLinksFolders.TaskbarPinnedApps;
+                System.IO.Directory.CreateDirectory(PinnedFolder);
+                string PinnedLink = System.IO.Path.Combine(PinnedFolder, System.IO.Path.GetFileName(LinkPath));
+                System.IO.File.Copy(LinkPath, PinnedLink, true);
+
+                System.Drawing.Rectangle Last = TaskbarList.Items.Count > 0 ? TaskbarList.Items[TaskbarList.Items.Count - 1].Bounds : System.Drawing.Rectangle.Empty;
+                TaskbarItem Item = new TaskbarItem(System.IO.Path.GetFileNameWithoutExtension(LinkPath), PinnedLink);
+                Item.Bounds = new System.Drawing.Rectangle(Last.Right, Last.Top, 40, 40);
+                TaskbarList.Items.Add(Item);
+                return true;
             }
 
             public static void UnPinFromTaskbar(string LinkPath)
             {
+                TaskbarList.Items.RemoveAll(i => string.Equals(i.PinnedLinkPath, LinkPath, StringComparison.OrdinalIgnoreCase));
+
+                string PinnedFolder = System.IO.Path.GetFullPath(Constants.Directories.PinnedLinksFolders.TaskbarPinnedApps);
+                if (System.IO.File.Exists(LinkPath) && string.Equals(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(LinkPath)), PinnedFolder, StringComparison.OrdinalIgnoreCase))
+                    System.IO.File.Delete(LinkPath);
             }
         }
 
