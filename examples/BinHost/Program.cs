@@ -9,20 +9,21 @@ using TaskbarList = TaskbarDock.ShellIntegrationInterface.TaskbarList;
 namespace BinHost
 {
     /// <summary>
-    /// Does the host program's part for one bin: BinHost "bin title" [pinned link path].
+    /// Does the host program's part for one bin: BinHost "pinned link path". The bin's title is
+    /// the link's file name without its extension, so the link's copy in the bin is its primary icon.
     /// </summary>
     static class Program
     {
         [STAThread]
         static int Main(string[] args)
         {
-            if (args.Length < 1)
+            if (args.Length < 1 || !File.Exists(args[0]))
             {
-                Console.Error.WriteLine("Usage: BinHost \"bin title\" [pinned link path]");
+                Console.Error.WriteLine("Usage: BinHost \"pinned link path\" (an existing .lnk, .url or .website file)");
                 return 1;
             }
 
-            TaskbarItem Item = new TaskbarItem(args[0], args.Length > 1 ? args[1] : "");
+            TaskbarItem Item = new TaskbarItem(Path.GetFileNameWithoutExtension(args[0]), args[0]);
             TaskbarList.Items.Add(Item);
             if (!Directory.Exists(Item.BinFolder))
                 Directory.CreateDirectory(Item.BinFolder);
@@ -40,11 +41,28 @@ namespace BinHost
             };
             Flyout.Closed += (d, e) => Dispatcher.CurrentDispatcher.InvokeShutdown();
 
+            Dispatcher BinDispatcher = Dispatcher.CurrentDispatcher;
+            Action Show = () =>
+            {
+                ExternalInterface.Visible = true;
+                ExternalInterface.Opacity = 1;
+                // The window is shown by the dispatcher, so it is activated once it runs.
+                BinDispatcher.BeginInvoke(new Action(ExternalInterface.Activate));
+            };
+
             ((IFlyoutInitalizable)Flyout).PopupInitalize();
-            ExternalInterface.Visible = true;
-            ExternalInterface.Opacity = 1;
-            // The window is shown by the dispatcher, so it is activated once it runs.
-            Dispatcher.CurrentDispatcher.BeginInvoke(new Action(ExternalInterface.Activate));
+            Show();
+
+            // Each line read (Enter) shows the bin again, as hovering the host's button does; the
+            // end of the input ends the dispatcher.
+            System.Threading.Thread ConsoleReader = new System.Threading.Thread(() =>
+            {
+                while (Console.ReadLine() != null)
+                    BinDispatcher.BeginInvoke(Show);
+                BinDispatcher.BeginInvokeShutdown(DispatcherPriority.Normal);
+            });
+            ConsoleReader.IsBackground = true;
+            ConsoleReader.Start();
 
             Dispatcher.Run();
             return 0;
