@@ -44,13 +44,25 @@ namespace BinHost
             Dispatcher BinDispatcher = Dispatcher.CurrentDispatcher;
             Action Show = () =>
             {
+                // The host shows a bin only for a pinned item. "Make primary icon of Bin" unpins
+                // this item and moves the bin to the newly pinned one, so its link is printed.
+                if (!TaskbarList.Items.Contains(Item))
+                {
+                    Console.WriteLine("The bin's item was unpinned; start BinHost with its new pinned link to show the bin:");
+                    foreach (TaskbarItem Pinned in TaskbarList.Items)
+                        Console.WriteLine(Pinned.PinnedLinkPath);
+                    return;
+                }
+
+                // As the host does before each show: clears the highlight, reloads a folder marked
+                // for reloading and puts the primary icon back when it is missing.
+                ((IFlyoutInitalizable)Flyout).PopupInitalize();
                 ExternalInterface.Visible = true;
                 ExternalInterface.Opacity = 1;
                 // The window is shown by the dispatcher, so it is activated once it runs.
                 BinDispatcher.BeginInvoke(new Action(ExternalInterface.Activate));
             };
 
-            ((IFlyoutInitalizable)Flyout).PopupInitalize();
             Show();
 
             // Each line read (Enter) shows the bin again, as hovering the host's button does; the
