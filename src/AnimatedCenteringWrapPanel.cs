@@ -188,9 +188,7 @@ namespace TaskbarDockUI.Controls
 
 			Size size = new Size( availableSize.Width, availableSize.Height );
 			if( Double.IsPositiveInfinity( availableSize.Width ) ) availableSize.Width = maxDesiredRowWidth;
-			// The tallest item is added a second time here, so with one row of 40-high icons the
-			// desired height is 80, not 40.
-			if( Double.IsPositiveInfinity( availableSize.Height ) ) availableSize.Height = maxHeight + maxDesiredItemHeight;
+			if( Double.IsPositiveInfinity( availableSize.Height ) ) availableSize.Height = maxHeight;
 			
 			return availableSize;
 		}
@@ -297,10 +295,9 @@ namespace TaskbarDockUI.Controls
 				UiElement.Arrange( new Rect( 0, 0, UiElement.DesiredSize.Width, UiElement.DesiredSize.Height ) );
 
 				bool animationsEnabledForThis = _AnimationsEnabled;
-				// The very first layout places items instantly; _DidFirstLayout is set on the
-				// first child, so every later pass and child may animate.
+				// The very first layout places items instantly; _DidFirstLayout is set once that
+				// pass has placed every child, so every later pass may animate.
 				if( !_DidFirstLayout ) animationsEnabledForThis = false;
-				_DidFirstLayout = true;
 
 				// A fully transparent child is treated as newly added: it fades in from 0.01 and
 				// jumps to its slot instead of sliding there.
@@ -364,6 +361,7 @@ namespace TaskbarDockUI.Controls
 
 				localXPos += UiElement.DesiredSize.Width;
 			}
+			_DidFirstLayout = true;
 
 			LastActualArrange = LastAnimatedArrange;
 			// A locked pass still records positions for hit tests in LastActualArrange, but does
