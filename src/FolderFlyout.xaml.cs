@@ -735,7 +735,6 @@ namespace TaskbarDockUI.Controls
                     System.IO.File.Copy(Item.PinnedLinkPath, NewFilePath, true);
                     NextItemAddsToFront = true;
                     _DataSource.Update();
-                    NextItemAddsToFront = false;
                 }
 
 
@@ -743,8 +742,11 @@ namespace TaskbarDockUI.Controls
                 this.Width = 10;
                 this.Width = w;
             }
-            catch
-            { }
+            catch (Exception ex)
+            {
+                myview.AnimationsEnabled = true;
+                TaskbarDock.Error.Log("Problem initializing popup", ex);
+            }
         }
 
         void IFlyoutInitalizable.PopupUninitalize()
@@ -944,8 +946,8 @@ namespace TaskbarDockUI.Controls
 
                 if (ido != null)
                 {
-                    System.Drawing.Bitmap BlankBmp = new System.Drawing.Bitmap(2, 2, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-                    WpfDataObjectExtensions.SetDragImage(ido, Utils.ConvertBitmapToImageSource(BlankBmp), new Point(0, 0));
+                    using (System.Drawing.Bitmap BlankBmp = new System.Drawing.Bitmap(2, 2, System.Drawing.Imaging.PixelFormat.Format32bppArgb))
+                        WpfDataObjectExtensions.SetDragImage(ido, Utils.ConvertBitmapToImageSource(BlankBmp), new Point(0, 0));
                 }
             }
             catch
@@ -1373,8 +1375,8 @@ namespace TaskbarDockUI.Controls
             }
             if (!IsPrimaryIcon)
             {
-                System.Drawing.Bitmap DragImage = new System.Drawing.Bitmap(10, 10, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-                WpfDataObjectExtensions.SetDragImage(ido, Utils.ConvertBitmapToImageSource(DragImage), new Point(0, 0));
+                using (System.Drawing.Bitmap DragImage = new System.Drawing.Bitmap(10, 10, System.Drawing.Imaging.PixelFormat.Format32bppArgb))
+                    WpfDataObjectExtensions.SetDragImage(ido, Utils.ConvertBitmapToImageSource(DragImage), new Point(0, 0));
             }
 
             System.Drawing.Rectangle DefaultDraggingBounds = System.Drawing.Rectangle.Inflate(this.BoundsSpecifiedByController, 6, 6);
@@ -1540,8 +1542,8 @@ namespace TaskbarDockUI.Controls
 
 
 
-            System.Drawing.Bitmap DragImage = new System.Drawing.Bitmap(10, 10, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-            WpfDataObjectExtensions.SetDragImage(data, Utils.ConvertBitmapToImageSource(DragImage), new Point(0, 0));
+            using (System.Drawing.Bitmap DragImage = new System.Drawing.Bitmap(10, 10, System.Drawing.Imaging.PixelFormat.Format32bppArgb))
+                WpfDataObjectExtensions.SetDragImage(data, Utils.ConvertBitmapToImageSource(DragImage), new Point(0, 0));
 
             RenvaVex.Common.Win32.GlobalKillAtom("TaskbarDock::DragDropSuccess");
 
