@@ -335,6 +335,7 @@ namespace TaskbarDockUI.Controls
                 // The image source is created inside the using block because bm is disposed when
                 // the block ends.
                 ib = TaskbarDock.Utils.ConvertBitmapToImageSource(bm2);
+                if (bm2 != bm) bm2.Dispose();
             }
 
             if (ib != null)
@@ -741,6 +742,9 @@ namespace TaskbarDockUI.Controls
                                 AnyMenusOpen--;
 
                                 DelayActivateTaskbar.Stop();
+                                foreach (System.Windows.Forms.ToolStripItem MenuItem in menu.Items)
+                                    if (MenuItem is ToolStripMenuItem_RClickable && MenuItem.Image != null) MenuItem.Image.Dispose();
+                                menu.Dispose();
                                 System.Windows.Forms.Timer DelayActivateTaskbar2 = new System.Windows.Forms.Timer();
                                 DelayActivateTaskbar2.Interval = 200;
                                 DelayActivateTaskbar2.Tick += (object Sender2, EventArgs e2) =>
