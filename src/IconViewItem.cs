@@ -169,7 +169,7 @@ namespace TaskbarDockUI.Controls
         }
 
 
-        #region IIconView Members
+        #region IFolderIcon Members
 
         string IFolderIcon.IconPath
         {
