@@ -131,11 +131,11 @@ namespace TaskbarDockUI.Controls
 		{
 			// Re-centering must snap, not slide: animations are switched off for one synchronous
 			// layout pass and the previous setting is restored afterwards.
-			bool _AnimationsEnabled = ( ( AnimatedCenteringWrapPanel ) d )._AnimationsEnabled;
+			bool previousAnimationsEnabled = ( ( AnimatedCenteringWrapPanel ) d )._AnimationsEnabled;
 			( ( AnimatedCenteringWrapPanel ) d )._AnimationsEnabled = false;
 			( ( AnimatedCenteringWrapPanel ) d ).InvalidateArrange();
 			( ( AnimatedCenteringWrapPanel ) d ).UpdateLayout();
-			( ( AnimatedCenteringWrapPanel ) d )._AnimationsEnabled = _AnimationsEnabled;
+			( ( AnimatedCenteringWrapPanel ) d )._AnimationsEnabled = previousAnimationsEnabled;
 		}
 		#endregion
 
@@ -186,7 +186,6 @@ namespace TaskbarDockUI.Controls
 
 			maxHeight += maxDesiredItemHeight;
 
-			Size size = new Size( availableSize.Width, availableSize.Height );
 			if( Double.IsPositiveInfinity( availableSize.Width ) ) availableSize.Width = maxDesiredRowWidth;
 			if( Double.IsPositiveInfinity( availableSize.Height ) ) availableSize.Height = maxHeight;
 			
@@ -329,12 +328,12 @@ namespace TaskbarDockUI.Controls
 					UiElement.DesiredSize.Height
 				);
 
-				bool layoutApplyYes = true;
+				bool applyLayout = true;
 				// When a child's target rect equals the one last applied, no animation is started,
 				// so a running move is not restarted on every layout pass.
-				if( LastActualArrangeForApplying.ContainsKey( UiElement ) && LastActualArrangeForApplying[ UiElement ].Equals( LastAnimatedArrange[ UiElement ] ) ) layoutApplyYes = false;
+				if( LastActualArrangeForApplying.ContainsKey( UiElement ) && LastActualArrangeForApplying[ UiElement ].Equals( LastAnimatedArrange[ UiElement ] ) ) applyLayout = false;
 
-				if( layoutApplyYes && !LayoutApplyingLocked )
+				if( applyLayout && !LayoutApplyingLocked )
 				{
 					if( animationsEnabledForThis )
 					{
@@ -368,9 +367,9 @@ namespace TaskbarDockUI.Controls
 			// not change the rects already applied, so the next unlocked pass still animates.
 			if( !LayoutApplyingLocked ) LastActualArrangeForApplying = LastAnimatedArrange;
 
-			double ToTake = ypos + currentRowHeight;
-			if( AnimatedHeight == 0 ) AnimatedHeight = ToTake;
-			else if( AnimatedHeight != ToTake ) AnimatedHeight = ToTake;
+			double desiredHeight = ypos + currentRowHeight;
+			if( AnimatedHeight == 0 ) AnimatedHeight = desiredHeight;
+			else if( AnimatedHeight != desiredHeight ) AnimatedHeight = desiredHeight;
 			
 			return MaximumArrangeSize;
 		}
