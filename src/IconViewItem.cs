@@ -60,11 +60,11 @@ namespace TaskbarDockUI.Controls
                     this.InvalidateVisual();
                 };
 
-            System.Windows.Controls.ContextMenu test = new ContextMenu();
-            System.Windows.Controls.MenuItem test2 = new MenuItem();
+            System.Windows.Controls.ContextMenu warmUpContextMenu = new ContextMenu();
+            System.Windows.Controls.MenuItem warmUpMenuItem = new MenuItem();
 
-            System.Windows.Forms.ToolStripDropDownMenu test3 = new System.Windows.Forms.ToolStripDropDownMenu();
-            test3.Items.Add(new System.Windows.Forms.ToolStripMenuItem("Init", null, (object d, EventArgs e) => { }));
+            System.Windows.Forms.ToolStripDropDownMenu warmUpDropDownMenu = new System.Windows.Forms.ToolStripDropDownMenu();
+            warmUpDropDownMenu.Items.Add(new System.Windows.Forms.ToolStripMenuItem("Init", null, (object d, EventArgs e) => { }));
 
             _IconPath = IconPath;
             _IconSize = IconSize;
@@ -194,10 +194,7 @@ namespace TaskbarDockUI.Controls
         {
             get
             {
-                SkinImage skinImage = this as SkinImage;
-                if (skinImage == null)
-                    return false;
-                return skinImage.Selected;
+                return this.Selected;
             }
             set
             {
@@ -205,11 +202,9 @@ namespace TaskbarDockUI.Controls
                 // cleared.
                 if (!value && IconViewItem.JumpListDisplaying > 0) return;
 
-                SkinImage skinImage = this as SkinImage;
-                if (skinImage == null) return;
-                if (skinImage.Selected == value)
+                if (this.Selected == value)
                     return;
-                skinImage.Selected = value;
+                this.Selected = value;
             }
         }
 
@@ -822,7 +817,7 @@ namespace TaskbarDockUI.Controls
         /// </summary>
         void PinAndIdentify(TaskbarDock.ShellIntegrationInterface.ItemChangedHandler SuccessCallback, System.Action FailureCallback, bool UnpinOnSuccess, bool UnpinOnFailure, bool HidePainting)
         {
-            System.Threading.Thread th = new System.Threading.Thread(() =>
+            System.Threading.Thread pinThread = new System.Threading.Thread(() =>
             {
                 TaskbarDock.API.FlyoutServices.Wrappers.DismissAeroPeek();
 
@@ -881,7 +876,7 @@ namespace TaskbarDockUI.Controls
                     IconViewItem.LastPinOperationTime = DateTime.Now;
                 }
 
-                System.Threading.Thread th2 = new System.Threading.Thread(() =>
+                System.Threading.Thread waitThread = new System.Threading.Thread(() =>
                 {
                     // Wait for windows seven
                     {
@@ -921,7 +916,7 @@ namespace TaskbarDockUI.Controls
                         }
                     }
 
-                    System.Threading.Thread th3 = new System.Threading.Thread(() =>
+                    System.Threading.Thread callbackThread = new System.Threading.Thread(() =>
                     {
                         // When nothing was found, FailureCallback runs and SuccessCallback does
                         // not. Exactly one of the two runs here.
@@ -940,7 +935,7 @@ namespace TaskbarDockUI.Controls
 
                         if (didPin && shouldUnpin)
                         {
-                            bool isAnyDisplayed;
+                            bool wasMouseButtonHeld;
                             // The unpin waits until no jump list is showing and at least 1000 ms
                             // have passed since the last pin operation. The check repeats for the
                             // same reason as before pinning.
@@ -949,16 +944,16 @@ namespace TaskbarDockUI.Controls
                             while (IconViewItem.JumpListDisplaying > 0 || (DateTime.Now - IconViewItem.LastPinOperationTime).TotalMilliseconds < 1000)
                                 System.Threading.Thread.Sleep(BlockPaintTime);
 
-                            isAnyDisplayed = false;
+                            wasMouseButtonHeld = false;
                             // The unpin waits while any mouse button is held, and then waits an
                             // extra BlockPaintTime after a held button. This keeps the unpin from
                             // happening in the middle of a click or drag on the taskbar.
                             while (System.Windows.Forms.Control.MouseButtons != System.Windows.Forms.MouseButtons.None)
                             {
-                                isAnyDisplayed = true;
+                                wasMouseButtonHeld = true;
                                 System.Threading.Thread.Sleep(BlockPaintTime);
                             }
-                            if (isAnyDisplayed) System.Threading.Thread.Sleep(BlockPaintTime);
+                            if (wasMouseButtonHeld) System.Threading.Thread.Sleep(BlockPaintTime);
 
                             IconViewItem.LastPinOperationTime = DateTime.Now;
 
@@ -1010,18 +1005,18 @@ namespace TaskbarDockUI.Controls
                     // All three threads are background threads, so the process can exit without
                     // waiting for them. They are STA because the pin and shell calls made inside
                     // them are run in a single-threaded apartment.
-                    th3.IsBackground = true;
-                    th3.SetApartmentState(System.Threading.ApartmentState.STA);
-                    th3.Start();
+                    callbackThread.IsBackground = true;
+                    callbackThread.SetApartmentState(System.Threading.ApartmentState.STA);
+                    callbackThread.Start();
                 });
-                th2.IsBackground = true;
-                th2.SetApartmentState(System.Threading.ApartmentState.STA);
-                th2.Start();
+                waitThread.IsBackground = true;
+                waitThread.SetApartmentState(System.Threading.ApartmentState.STA);
+                waitThread.Start();
             });
 
-            th.IsBackground = true;
-            th.SetApartmentState(System.Threading.ApartmentState.STA);
-            th.Start();
+            pinThread.IsBackground = true;
+            pinThread.SetApartmentState(System.Threading.ApartmentState.STA);
+            pinThread.Start();
         }
 
         /// <summary>
@@ -1045,23 +1040,22 @@ namespace TaskbarDockUI.Controls
             string PL_LinkPath = t.PinnedLinkPath;
             string JLI_IconPath = (this as IFolderIcon).IconPath;
 
-            TaskbarDock.ShellUtils.Link lnk1 = TaskbarDock.ShellUtils.LinkUtils.LoadLink(PL_LinkPath);
+            TaskbarDock.ShellUtils.Link PL_Link = TaskbarDock.ShellUtils.LinkUtils.LoadLink(PL_LinkPath);
             // The ModelID fallback order is: the pinned link's model ID, then the stored
             // pinned-link ID for the parent title, then the link's resolved target, then its raw
             // target. The first non-empty value wins.
-            if (lnk1.TargetModelID != "") ModelID = lnk1.TargetModelID;
+            if (PL_Link.TargetModelID != "") ModelID = PL_Link.TargetModelID;
             else if (TaskbarDock.AppIntegrationInterface.GetPinnedLinkID(ParentTitle) != "") ModelID = TaskbarDock.AppIntegrationInterface.GetPinnedLinkID(ParentTitle);
-            else if (lnk1.TargetPathResolved != "") ModelID = lnk1.TargetPathResolved;
-            else if (lnk1.TargetPath != "") ModelID = lnk1.TargetPath;
+            else if (PL_Link.TargetPathResolved != "") ModelID = PL_Link.TargetPathResolved;
+            else if (PL_Link.TargetPath != "") ModelID = PL_Link.TargetPath;
 
-            TaskbarDock.ShellUtils.Link lnk2 = TaskbarDock.ShellUtils.LinkUtils.LoadLink(JLI_IconPath);
-            if (lnk2.TargetModelID != "") JLI_LinkPath = lnk2.TargetModelID;
-            else if (lnk2.TargetPathResolved != "") JLI_LinkPath = lnk2.TargetPathResolved;
-            else if (lnk2.TargetPath != "") JLI_LinkPath = lnk2.TargetPath;
+            TaskbarDock.ShellUtils.Link JLI_Link = TaskbarDock.ShellUtils.LinkUtils.LoadLink(JLI_IconPath);
+            if (JLI_Link.TargetModelID != "") JLI_LinkPath = JLI_Link.TargetModelID;
+            else if (JLI_Link.TargetPathResolved != "") JLI_LinkPath = JLI_Link.TargetPathResolved;
+            else if (JLI_Link.TargetPath != "") JLI_LinkPath = JLI_Link.TargetPath;
 
-            string fname = new System.IO.FileInfo(_IconPath).Name;
-            if (new System.IO.FileInfo(_IconPath).Extension != "") fname = fname.Replace(new System.IO.FileInfo(_IconPath).Extension, "");
-            string name = fname;
+            string name = new System.IO.FileInfo(_IconPath).Name;
+            if (new System.IO.FileInfo(_IconPath).Extension != "") name = name.Replace(new System.IO.FileInfo(_IconPath).Extension, "");
             bool isPrimary = false;
             if (name.ToLower() == this.ParentTitle.ToLower()) isPrimary = true;
 
@@ -1075,7 +1069,7 @@ namespace TaskbarDockUI.Controls
             }
 
             string ParentName = t.Title;
-            string JLI_Name = fname;
+            string JLI_Name = name;
 
             // All four values must be non-empty. Otherwise no registry values are written and no
             // callback is set.
@@ -1106,9 +1100,9 @@ namespace TaskbarDockUI.Controls
                 // The value saved is the count of open windows. It is -1 only when there are no
                 // windows and the item reports it is not running, which separates "not running"
                 // from "running with no windows found".
-                int va = windows.Count;
-                if (va == 0 && !t.IsRunning) va = -1;
-                RenvaVex.Common.RegistryUtils.SaveCU(TaskbarDock.Constants.Registry.AppIntegrationData, "JumplistOverride_NumberOfWindowsOpen", va);
+                int numberOfWindowsOpen = windows.Count;
+                if (numberOfWindowsOpen == 0 && !t.IsRunning) numberOfWindowsOpen = -1;
+                RenvaVex.Common.RegistryUtils.SaveCU(TaskbarDock.Constants.Registry.AppIntegrationData, "JumplistOverride_NumberOfWindowsOpen", numberOfWindowsOpen);
             }
 
             {
@@ -1204,8 +1198,8 @@ namespace TaskbarDockUI.Controls
                 {
                     IconViewItem.JumpListDisplaying++;
 
-                    bool DeIcoboIsRunning = ((IFolderIcon)this).Running;
-                    if (DeIcoboIsRunning)
+                    bool IconIsRunning = ((IFolderIcon)this).Running;
+                    if (IconIsRunning)
                     {
                         TaskbarDock.ShellIntegrationInterface.SendCommunication(TaskbarDock.RequestMessages.Taskbar.SetBlockPainting,
                             (IntPtr)0, (IntPtr)BlockPaintTime_Long);
@@ -1260,7 +1254,7 @@ namespace TaskbarDockUI.Controls
                     }
 
 
-                    if (DeIcoboIsRunning)
+                    if (IconIsRunning)
                     {
                         TaskbarDock.ShellIntegrationInterface.SendCommunication(TaskbarDock.RequestMessages.Taskbar.SetBlockPainting,
                             (IntPtr)0, (IntPtr)BlockPaintTime_Long);
@@ -1395,7 +1389,6 @@ namespace TaskbarDockUI.Controls
                 }
                 catch { }
 
-                bool filesToDeleteTimerStarted = false;
                 try
                 {
                     List<string> FilesInPreviousBinFolder = new List<string>();
@@ -1436,8 +1429,6 @@ namespace TaskbarDockUI.Controls
                         }
                         catch { }
                     }).Start();
-
-                    filesToDeleteTimerStarted = true;
                 }
                 catch (Exception ex)
                 {
