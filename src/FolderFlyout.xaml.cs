@@ -195,38 +195,38 @@ namespace TaskbarDockUI.Controls
             try
             {
                 if (Stat_BinOpenedStopwatch == null) { Stat_BinMouseoverStopwatch = null; return; }
-                uint bt = (uint)Stat_BinOpenedStopwatch.ElapsedMilliseconds;
+                uint binOpenTime = (uint)Stat_BinOpenedStopwatch.ElapsedMilliseconds;
                 Stat_BinOpenedStopwatch = null;
-                uint bm2 = 0;
-                if (Stat_BinMouseoverStopwatch != null) bm2 = (uint)Stat_BinMouseoverStopwatch.ElapsedMilliseconds;
+                uint binMouseoverTime = 0;
+                if (Stat_BinMouseoverStopwatch != null) binMouseoverTime = (uint)Stat_BinMouseoverStopwatch.ElapsedMilliseconds;
                 Stat_BinMouseoverStopwatch = null;
 
-                if (bt > 30000) return;
-                if (bm2 > 30000) return;
+                if (binOpenTime > 30000) return;
+                if (binMouseoverTime > 30000) return;
                 if (!Stat_Reached100Opacity) return;
                 
 
-                if (bt > 100)
+                if (binOpenTime > 100)
                 {
-                    Trace.WriteLine("BinStat: " + Title + " _ " + bt + " _ " + bm2);
+                    Trace.WriteLine("BinStat: " + Title + " _ " + binOpenTime + " _ " + binMouseoverTime);
                     TaskbarDock.Settings.StatusData statusData = TaskbarDock.Settings.TodaysData;
                     statusData.NBinsOpened++;
-                    if (bt >= 200 || Stat_MouseClickBinOrAeropeek) statusData.NBinsOpened_OpenForMinTime++;
-                    if (bm2 >= 150 || Stat_MouseClickBinOrAeropeek) statusData.NBinsOpened_HoverForMinTime++;
+                    if (binOpenTime >= 200 || Stat_MouseClickBinOrAeropeek) statusData.NBinsOpened_OpenForMinTime++;
+                    if (binMouseoverTime >= 150 || Stat_MouseClickBinOrAeropeek) statusData.NBinsOpened_HoverForMinTime++;
                     if (Stat_MouseOverBinOrAeropeek || Stat_MouseClickBinOrAeropeek) statusData.NBinsOpened_ResultMouseover++;
                     if (Stat_MouseClickBinOrAeropeek) statusData.NBinsOpened_ResultClick++;
 
-                    statusData.TAnyBinOpen += bt;
-                    if (bt >= 200 || Stat_MouseClickBinOrAeropeek) statusData.TAnyBinOpen_OpenForMinTime += Math.Max(200, bt);
-                    if (bm2 >= 150 || Stat_MouseClickBinOrAeropeek) statusData.TAnyBinOpen_HoverForMinTime += Math.Max(200, bt);
-                    if (Stat_MouseOverBinOrAeropeek || Stat_MouseClickBinOrAeropeek) statusData.TAnyBinOpen_ResultMouseover += bt;
-                    if (Stat_MouseClickBinOrAeropeek) statusData.TAnyBinOpen_ResultClick += bt;
+                    statusData.TAnyBinOpen += binOpenTime;
+                    if (binOpenTime >= 200 || Stat_MouseClickBinOrAeropeek) statusData.TAnyBinOpen_OpenForMinTime += Math.Max(200, binOpenTime);
+                    if (binMouseoverTime >= 150 || Stat_MouseClickBinOrAeropeek) statusData.TAnyBinOpen_HoverForMinTime += Math.Max(200, binOpenTime);
+                    if (Stat_MouseOverBinOrAeropeek || Stat_MouseClickBinOrAeropeek) statusData.TAnyBinOpen_ResultMouseover += binOpenTime;
+                    if (Stat_MouseClickBinOrAeropeek) statusData.TAnyBinOpen_ResultClick += binOpenTime;
                     
-                    if (bm2 != 0)
+                    if (binMouseoverTime != 0)
                     {
-                        statusData.TMouseInBin += bm2;
-                        if (bm2 >= 150 || Stat_MouseClickBinOrAeropeek) statusData.TMouseInBin_HoverForMinTime += bm2;
-                        if (Stat_MouseClickBinOrAeropeek) statusData.TMouseInBin_ResultClick += bm2;
+                        statusData.TMouseInBin += binMouseoverTime;
+                        if (binMouseoverTime >= 150 || Stat_MouseClickBinOrAeropeek) statusData.TMouseInBin_HoverForMinTime += binMouseoverTime;
+                        if (Stat_MouseClickBinOrAeropeek) statusData.TMouseInBin_ResultClick += binMouseoverTime;
                     }
                 }
             }
@@ -394,10 +394,10 @@ namespace TaskbarDockUI.Controls
             {
                 DataSource.Reload();
                 
-                int Index2 = -1;
+                int LinkIndex = -1;
                 foreach (string Link in DataSource.GetList())
                 {
-                    Index2++;
+                    LinkIndex++;
                     int ElementIndex = -1;
 
                     EnumeratedElements.Clear();
@@ -423,13 +423,13 @@ namespace TaskbarDockUI.Controls
                             }
                             try
                             {
-                                if (Index2 != ElementIndex)
+                                if (LinkIndex != ElementIndex)
                                 {
                                     Modified = true;
                                     myview.Children.Remove(ThisChild);
                                     try
                                     {
-                                        myview.Children.Insert(Index2, ThisChild);
+                                        myview.Children.Insert(LinkIndex, ThisChild);
                                     }
                                     catch
                                     {
@@ -672,14 +672,14 @@ namespace TaskbarDockUI.Controls
             IntPtr CurrentForegound = RenvaVex.Common.Win32.GetForegroundWindow();
 
             if (uTimeoutPrevious == 0)
-                RenvaVex.Common.Win32.SystemParametersInfo(0x00002000, /* SPI_GETFOREGROUNDLOCKTIMEOUT */0, ref uTimeoutPrevious, 0);
-            RenvaVex.Common.Win32.SystemParametersInfo(0x00002001, /* SPI_SETFOREGROUNDLOCKTIMEOUT */ 0, (IntPtr)0, 0);
+                RenvaVex.Common.Win32.SystemParametersInfo(RenvaVex.Common.Win32.SPI_GETFOREGROUNDLOCKTIMEOUT, 0, ref uTimeoutPrevious, 0);
+            RenvaVex.Common.Win32.SystemParametersInfo(RenvaVex.Common.Win32.SPI_SETFOREGROUNDLOCKTIMEOUT, 0, (IntPtr)0, 0);
 
 
             RenvaVex.Common.Win32.SwitchToThisWindow(Wrappers.GetWindowHandle(this), true);
             Utils.QuickTimer(200, new Action(() =>
             {
-                RenvaVex.Common.Win32.SystemParametersInfo(0x00002001, /* SPI_SETFOREGROUNDLOCKTIMEOUT */0, (IntPtr)uTimeoutPrevious, 0);
+                RenvaVex.Common.Win32.SystemParametersInfo(RenvaVex.Common.Win32.SPI_SETFOREGROUNDLOCKTIMEOUT, 0, (IntPtr)uTimeoutPrevious, 0);
             }));
             Trace.WriteLine("ACTIVATION: Activating Flyout HWND " + Wrappers.GetWindowHandle(this) + "/  Current: " + CurrentForegound);
             System.Windows.Input.Keyboard.Focus(this);
@@ -849,7 +849,7 @@ namespace TaskbarDockUI.Controls
                 {
                     IntPtr MyHandle = Wrappers.GetWindowHandle(this);
                     if (MyHandle != IntPtr.Zero)
-                        RenvaVex.Common.Win32.SetWindowLong(Wrappers.GetWindowHandle(ExtendedDragDrop), 0xFFFFFFF8, (uint)(int)MyHandle);
+                        RenvaVex.Common.Win32.SetWindowLong(Wrappers.GetWindowHandle(ExtendedDragDrop), unchecked((uint)RenvaVex.Common.Win32.GWL_HWNDPARENT), (uint)(int)MyHandle);
                 }
                 catch
                 {
@@ -936,13 +936,13 @@ namespace TaskbarDockUI.Controls
                 if (!System.IO.Directory.Exists(Directories.TemporaryDragLinks))
                     System.IO.Directory.CreateDirectory(Directories.TemporaryDragLinks);
 
-                object ido2 = TaskbarDock.NativeMethods.GetDataObject(Directories.TemporaryDragLinks);
-                if (ido2 == null)
+                object shellDataObject = TaskbarDock.NativeMethods.GetDataObject(Directories.TemporaryDragLinks);
+                if (shellDataObject == null)
                 {
-                    ido2 = new DragDropLib.DataObject();
+                    shellDataObject = new DragDropLib.DataObject();
                 }
 
-                ido = new System.Windows.DataObject(ido2);
+                ido = new System.Windows.DataObject(shellDataObject);
 
                 if (ido != null)
                 {
@@ -977,7 +977,7 @@ namespace TaskbarDockUI.Controls
 
         private IntPtr TaskbarBlockCloseWindowHook(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
-            if (msg == 0x112 /* WM_SYSCOMMAND */ && (long)wParam == 0xF060 /* SC_CLOSE */)
+            if (msg == RenvaVex.Common.Win32.WM_SYSCOMMAND && (long)wParam == 0xF060 /* SC_CLOSE */)
             {
                 if (!IsClosing)
                 {
@@ -990,7 +990,7 @@ namespace TaskbarDockUI.Controls
         }
         private IntPtr TaskbarDragDropWindowHook(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
-            if (msg == 0x0112 /* WM_SYSCOMMAND */ && (long)wParam == 0xF060 /* SC_CLOSE */)
+            if (msg == RenvaVex.Common.Win32.WM_SYSCOMMAND && (long)wParam == 0xF060 /* SC_CLOSE */)
             {
                 handled = true;
                 return IntPtr.Zero;
@@ -1148,13 +1148,13 @@ namespace TaskbarDockUI.Controls
                 
                 ShellIntegrationInterface.SendCommunication(TaskbarDock.NotificationMessages.PopupsAndSettings.SetPopup, (IntPtr)Item.CommunicationToken, (IntPtr)1);
 
-                bool Drpp = Unified_DragDrop();
+                bool Dropped = Unified_DragDrop();
                 Unified_EndDrag();
 
                 AnyTaskbarInDragDrop = false;
                 TaskbarInDragDrop = false;
                 handled = true;
-                if (!Drpp) return (IntPtr)0;
+                if (!Dropped) return (IntPtr)0;
                 return (IntPtr)1;
             }
             return IntPtr.Zero;
@@ -1327,13 +1327,13 @@ namespace TaskbarDockUI.Controls
             }
 
             DragSourceHelper.AllowDropDescription(true);
-            object ido2 = TaskbarDock.NativeMethods.GetDataObject(ItemToDrag);
-            if (ido2 == null)
+            object shellDataObject = TaskbarDock.NativeMethods.GetDataObject(ItemToDrag);
+            if (shellDataObject == null)
             {
-                ido2 = new DragDropLib.DataObject();
+                shellDataObject = new DragDropLib.DataObject();
             }
 
-            IDataObject ido = new System.Windows.DataObject(ido2);
+            IDataObject ido = new System.Windows.DataObject(shellDataObject);
 
 
             #region Support common formats
@@ -1386,13 +1386,13 @@ namespace TaskbarDockUI.Controls
             if (BitmapOfPopupDrag != null)
             {
                 AllowInternalDragDropImage = true;
-                System.Threading.Thread MyNewThread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(DragDropImageThreadProc));
+                System.Threading.Thread DragImageThread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(DragDropImageThreadProc));
                 try
                 {
-                    MyNewThread.SetApartmentState(System.Threading.ApartmentState.STA);
+                    DragImageThread.SetApartmentState(System.Threading.ApartmentState.STA);
                 }
                 catch { }
-                MyNewThread.Start(BitmapOfPopupDrag);
+                DragImageThread.Start(BitmapOfPopupDrag);
                 BitmapOfPopupDrag = null;
             }
 
@@ -1418,7 +1418,6 @@ namespace TaskbarDockUI.Controls
                 DragSourceHelper.InvalidateDragImage(DataObjectForSimulatedDrag);
                 DropTargetHelper.DragEnter(this, DataObjectForSimulatedDrag, Utils.CounteractDPI(Mouse.GetPosition(this)), DragDropEffects.Move);
                 bool InvalidateNext = true;
-                bool WasInUIDragDrop = false;
                 tmrDragChecker = new Forms.Timer();
                 tmrDragChecker.Interval = 1;
                 tmrDragChecker.Tick += (d, e) =>
@@ -1439,7 +1438,6 @@ namespace TaskbarDockUI.Controls
                         InvalidateNext = true;
                         DropTargetHelper.DragOver(Utils.CounteractDPI(Mouse.GetPosition(this)), DragDropEffects.Move);
                     }
-                    WasInUIDragDrop = UIInDragDrop;
                 };
                 tmrDragChecker.Start();
             }
@@ -1510,7 +1508,6 @@ namespace TaskbarDockUI.Controls
             string ItemToDrag = Directories.BinnyAppData;
 
             DragSourceHelper.AllowDropDescription(true);
-            object ido2 = new DragDropLib.DataObject();
             object ido = TaskbarDock.NativeMethods.GetDataObject(ItemToDrag);
             if (ido == null)
             {
@@ -1627,11 +1624,11 @@ namespace TaskbarDockUI.Controls
                     DragDropWindow.Left = Utils.CounteractDPIRound(ptNew.X);
                     DragDropWindow.Top = Utils.CounteractDPIRound(ptNew.Y);
                 }
-                bool ShouldBe = !this.UIInDragDrop;
-                if (ShouldBe != IsVisible)
+                bool ShouldBeVisible = !this.UIInDragDrop;
+                if (ShouldBeVisible != IsVisible)
                 {
-                    IsVisible = ShouldBe;
-                    if (ShouldBe) DragDropWindow.Visibility = System.Windows.Visibility.Visible;
+                    IsVisible = ShouldBeVisible;
+                    if (ShouldBeVisible) DragDropWindow.Visibility = System.Windows.Visibility.Visible;
                     else DragDropWindow.Visibility = System.Windows.Visibility.Hidden;
                 }
 
@@ -1678,7 +1675,6 @@ namespace TaskbarDockUI.Controls
 
             AnyUIInDragDrop = true;
             UIInDragDrop = true;
-            IsShiftDrag = false;
             IsShiftDrag = !IsInLocalDragDrop && (e.KeyStates & DragDropKeyStates.ShiftKey) == DragDropKeyStates.ShiftKey;
 
             if (!IsShiftDrag)
@@ -1874,8 +1870,8 @@ namespace TaskbarDockUI.Controls
                             Utils.QuickTimer(250, new Action(() =>
                             {
                                 uint uTimeout = 0;
-                                RenvaVex.Common.Win32.SystemParametersInfo(0x00002000, /* SPI_GETFOREGROUNDLOCKTIMEOUT */0, ref uTimeout, 0);
-                                RenvaVex.Common.Win32.SystemParametersInfo(0x00002001, /* SPI_SETFOREGROUNDLOCKTIMEOUT */0, (IntPtr)0, 0);
+                                RenvaVex.Common.Win32.SystemParametersInfo(RenvaVex.Common.Win32.SPI_GETFOREGROUNDLOCKTIMEOUT, 0, ref uTimeout, 0);
+                                RenvaVex.Common.Win32.SystemParametersInfo(RenvaVex.Common.Win32.SPI_SETFOREGROUNDLOCKTIMEOUT, 0, (IntPtr)0, 0);
                                 RenvaVex.Common.Win32.SwitchToThisWindow(Wrappers.GetWindowHandle(ExtendedDragDrop), true);
                                 RenvaVex.Common.Win32.SwitchToThisWindow(Wrappers.GetWindowHandle(this), true);
                                 RenvaVex.Common.Win32.SetForegroundWindow(Wrappers.GetWindowHandle(this));
@@ -1884,7 +1880,7 @@ namespace TaskbarDockUI.Controls
                                     ((IconViewItem)IconOver).Execute(false, "\"" + DragObjectFile + "\"");
                                     Utils.QuickTimer(2000, new Action(() =>
                                     {
-                                        RenvaVex.Common.Win32.SystemParametersInfo(0x00002001, /* SPI_SETFOREGROUNDLOCKTIMEOUT */0, (IntPtr)uTimeout, 0);
+                                        RenvaVex.Common.Win32.SystemParametersInfo(RenvaVex.Common.Win32.SPI_SETFOREGROUNDLOCKTIMEOUT, 0, (IntPtr)uTimeout, 0);
                                     }));
                                 }));
                             }));
@@ -1932,7 +1928,7 @@ namespace TaskbarDockUI.Controls
             IntPtr WindowHovered = RenvaVex.Common.Win32.WindowFromPoint(p);
             IntPtr RootHovered = RenvaVex.Common.Win32.GetAncestor(RenvaVex.Common.Win32.WindowFromPoint(p), 2);
             while (RenvaVex.Common.Win32.GetParent(RootHovered) != IntPtr.Zero) RootHovered = RenvaVex.Common.Win32.GetParent(RootHovered);
-            while (RenvaVex.Common.Win32.GetWindowLong(RootHovered, 0xfffffff8 /*GWL_HWNDPARENT*/) != 0) RootHovered = (IntPtr)RenvaVex.Common.Win32.GetWindowLong(RootHovered, 0xfffffff8 /*GWL_HWNDPARENT*/);
+            while (RenvaVex.Common.Win32.GetWindowLong(RootHovered, unchecked((uint)RenvaVex.Common.Win32.GWL_HWNDPARENT)) != 0) RootHovered = (IntPtr)RenvaVex.Common.Win32.GetWindowLong(RootHovered, unchecked((uint)RenvaVex.Common.Win32.GWL_HWNDPARENT));
 
             IntPtr Taskbar = RenvaVex.Common.Win32.FindWindow_NoName("Shell_TrayWnd", IntPtr.Zero);
             IntPtr AeroPeek = RenvaVex.Common.Win32.FindWindow_NoName("TaskListThumbnailWnd", IntPtr.Zero);
@@ -2218,7 +2214,7 @@ namespace TaskbarDockUI.Controls
             TraceLog.WriteLine("DRAGDROP: End2");
             if (CurrentDragOrigin == DragOrigin.External || CurrentDragOrigin == DragOrigin.Taskbar)
             {
-                UIElement BlanKSpot = null;
+                UIElement BlankSpot = null;
                 foreach (object o in myview.Children)
                 {
                     UIElement Element = (UIElement)o;
@@ -2231,13 +2227,13 @@ namespace TaskbarDockUI.Controls
                     {
                         continue;
                     }
-                    BlanKSpot = Element;
+                    BlankSpot = Element;
                     break;
                 }
-                int lBlanKSpotIndex = -1;
-                if (BlanKSpot != null)
-                    lBlanKSpotIndex = myview.Children.IndexOf(BlanKSpot);
-                if (BlanKSpot != null && lBlanKSpotIndex >= 0)
+                int BlankSpotIndex = -1;
+                if (BlankSpot != null)
+                    BlankSpotIndex = myview.Children.IndexOf(BlankSpot);
+                if (BlankSpot != null && BlankSpotIndex >= 0)
                 {
                     try
                     {
@@ -2253,7 +2249,7 @@ namespace TaskbarDockUI.Controls
                                 PinnedLink = System.IO.Path.Combine(Directories.PinnedLinksFolders.TaskbarPinnedApps, Item.Title + ".lnk");
                                 string LinkToPin = Item.GetLink();
 
-                                System.Threading.Thread MyNewThread = new System.Threading.Thread(() =>
+                                System.Threading.Thread PinThread = new System.Threading.Thread(() =>
                                     {
                                         System.Threading.Thread.Sleep(250);
                                         TaskbarDock.ShellIntegrationInterface.Taskbar.PinToTaskbar(LinkToPin);
@@ -2263,9 +2259,9 @@ namespace TaskbarDockUI.Controls
                                         if (!System.IO.File.Exists(PinnedLink))
                                             TaskbarDock.ShellIntegrationInterface.Taskbar.PinToTaskbar(LinkToPin);
                                     });
-                                MyNewThread.SetApartmentState(System.Threading.ApartmentState.STA);
-                                MyNewThread.IsBackground = true;
-                                MyNewThread.Start();
+                                PinThread.SetApartmentState(System.Threading.ApartmentState.STA);
+                                PinThread.IsBackground = true;
+                                PinThread.Start();
                             }
                         }
 
@@ -2285,13 +2281,13 @@ namespace TaskbarDockUI.Controls
 
 
 
-                        if (myview.Children.Contains(BlanKSpot))
-                            myview.Children.Remove(BlanKSpot);
+                        if (myview.Children.Contains(BlankSpot))
+                            myview.Children.Remove(BlankSpot);
                         else
                             TraceLog.WriteLine("DRAGDROP: Cold not remove blank spot");
                         if (System.IO.File.Exists(InsertedObjectCopyLocation))
                         {
-                            AddItem(InsertedObjectCopyLocation, lBlanKSpotIndex);
+                            AddItem(InsertedObjectCopyLocation, BlankSpotIndex);
                             Dropped = true;
                             RenvaVex.Common.Win32.GlobalAddAtom("TaskbarDock::DragDropSuccess");
                         }
@@ -2300,7 +2296,7 @@ namespace TaskbarDockUI.Controls
                             if (CurrentDragItem.ToLower().Contains(Directories.PinnedLinksFolders.WindowsPinnedLinksFolder.ToLower()))
                             {
                                 string ItemToUnpin = CurrentDragItem;
-                                System.Threading.Thread MyNewThread = new System.Threading.Thread(() =>
+                                System.Threading.Thread UnpinThread = new System.Threading.Thread(() =>
                                 {
                                     System.Threading.Thread.Sleep(1500);
                                     TaskbarDock.ShellIntegrationInterface.Taskbar.UnPinFromTaskbar(ItemToUnpin);
@@ -2309,9 +2305,9 @@ namespace TaskbarDockUI.Controls
 
                                     if (System.IO.File.Exists(ItemToUnpin))
                                         TaskbarDock.ShellIntegrationInterface.Taskbar.UnPinFromTaskbar(ItemToUnpin);
-                                }); MyNewThread.SetApartmentState(System.Threading.ApartmentState.STA);
-                                MyNewThread.IsBackground = true;
-                                MyNewThread.Start();
+                                }); UnpinThread.SetApartmentState(System.Threading.ApartmentState.STA);
+                                UnpinThread.IsBackground = true;
+                                UnpinThread.Start();
                             }
                         }
 
@@ -2489,13 +2485,10 @@ namespace TaskbarDockUI.Controls
                 AeroPeekAdjustingAllowed = true;
                 AeroPeekVisibleOnPopup_NeedsDetecting = false;
 
-                int Timeout = 100;
-                Action aoione = new Action(() =>
+                Utils.QuickTimer(100, new Action(() =>
                 {
                     Item.TriggerAeroPeek();
-                });
-
-                Utils.QuickTimer(Timeout, aoione);
+                }));
             }
         }
         public static void RevertCustomAeroPeek()
